@@ -1,0 +1,45 @@
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace PlayingCardEngine;
+
+public static class EncryptDecrypt
+{
+    public static string GenerateKey()
+    {
+        using DES cryptoDes = DES.Create();
+
+        string str = Encoding.ASCII.GetString(cryptoDes.Key);
+        return str;
+    }
+
+    public static void EncryptFile(string sInputFilename, string sOutputFilename, string sKey)
+    {
+        using FileStream fileStreamInput = new(sInputFilename, FileMode.Open, FileAccess.Read);
+        using FileStream fileStreamOutput = new(sOutputFilename, FileMode.Create, FileAccess.Write);
+        using DES cryptoDes = DES.Create();
+        cryptoDes.Key = Encoding.ASCII.GetBytes(sKey);
+        cryptoDes.IV = Encoding.ASCII.GetBytes(sKey);
+
+        using CryptoStream cryptoStream = new(fileStreamOutput, cryptoDes.CreateEncryptor(), CryptoStreamMode.Write);
+
+        byte[] bytearrayinput = new byte[fileStreamInput.Length];
+        fileStreamInput.Read(bytearrayinput, 0, bytearrayinput.Length);
+        cryptoStream.Write(bytearrayinput, 0, bytearrayinput.Length);
+    }
+
+    public static void DecryptFile(string sInputFilename, string sOutputFilename, string sKey)
+    {
+        using DES cryptoDes = DES.Create();
+        cryptoDes.Key = Encoding.ASCII.GetBytes(sKey);
+        cryptoDes.IV = Encoding.ASCII.GetBytes(sKey);
+
+        using FileStream fileStreamInput = new(sInputFilename, FileMode.Open, FileAccess.Read);
+        using CryptoStream cryptoStreamDecr = new(fileStreamInput, cryptoDes.CreateDecryptor(), CryptoStreamMode.Read);
+
+        using StreamWriter fileOutput = new(sOutputFilename);
+        string sTransferEncoding = new StreamReader(cryptoStreamDecr).ReadToEnd();
+        fileOutput.Write(sTransferEncoding);
+    }
+}

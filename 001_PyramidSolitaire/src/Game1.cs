@@ -227,6 +227,7 @@ public class Game1 : Game
         _graphics.PreferredBackBufferHeight = (int)((float)GRAPHICS_HEIGHT / Engine.ScreenScaleY);
         _windowedWidth = _graphics.PreferredBackBufferWidth;
         _windowedHeight = _graphics.PreferredBackBufferHeight;
+        _graphics.ApplyChanges();
         Window.AllowUserResizing = true;
         // A resize recomputes the letterbox and remembers the new windowed size.
         Window.ClientSizeChanged += WindowClientSizeChanged;

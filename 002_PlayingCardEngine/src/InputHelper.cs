@@ -84,7 +84,8 @@ namespace PlayingCardEngine
         {
             Left = 1,
             Middle,
-            Right
+            Right,
+            LeftButton = Left
         }
     }
 }

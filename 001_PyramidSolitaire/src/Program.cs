@@ -1,0 +1,2 @@
+using var game = new PyramidSolitaire.Game1();
+game.Run();

@@ -1251,8 +1251,8 @@ public class Game1 : Game
         _textMessageShadow.AddEffect(4, 0.03f);
         _textMessage.AddEffect(3, 0.05f);
         _textMessage.AddEffect(4, 0.03f);
-        _textMessageShadow.PositionText(554, 334);
-        _textMessage.PositionText(550, 330);
+        _textMessageShadow.PositionText(VirtualX(554), VirtualY(334));
+        _textMessage.PositionText(VirtualX(550), VirtualY(330));
 
         FadeTexts(2, 0.03f, 0);
 

@@ -246,7 +246,9 @@ public class JobTests(GameFixture game)
         game.WaitFor(() => Caption(menu, 0) == "End Game");
         game.Click(105, 50);
         game.WaitFor(() => game.Read<int>("_gameState") != PLAYING);
-        Assert.Equal("Game Over", game.Invoke(() => Text("_textMessage").Text));
+        (string message, Vector2 place) = game.Invoke(() => (Text("_textMessage").Text, Text("_textMessage").Position));
+        Assert.Equal("Game Over", message);
+        Assert.True(Vector2.Distance(new Vector2(550, 330), place) < 1);
         game.WaitFor(() => game.Read<int>("_gameState") == TITLE);
     }
 
@@ -362,9 +364,9 @@ public class JobTests(GameFixture game)
         using Process process = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "PyramidSolitaire")) { WorkingDirectory = folder })!;
         try
         {
-            string window = WindowOf(process.Id);
+            // The window is looked up once the game has settled on the title.
             Thread.Sleep(3000);
-            Click(window, 105, 140);
+            Click(WindowOf(process.Id), 105, 140);
             Assert.True(process.WaitForExit(15000));
         }
         finally

@@ -28,7 +28,7 @@ public sealed class GameFixture : IDisposable
 {
     // Game1's area and state numbers.
     public const int DECK = 1, PYRAMID = 2, CARD1 = 3, STOCK = 5, WASTE = 6, PLAYED = 7;
-    public const int TITLE = 0, OPTIONS = 1, PLAYING = 3, ENDGAME = 5, NEW_HIGH_SCORE = 6;
+    public const int TITLE = 0, OPTIONS = 1, PLAYING = 3, WON = 4, NEW_HIGH_SCORE = 6;
 
     private const BindingFlags ALL = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     private readonly ConcurrentQueue<Action> _actions = new();

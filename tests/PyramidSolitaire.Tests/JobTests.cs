@@ -266,7 +266,7 @@ public class JobTests(GameFixture game)
         game.Set("_scoreCount", 51);
         int number = game.Get<int>("_gameNoCount");
         game.ClickBottom(0);
-        game.WaitFor(() => game.Read<int>("_gameState") == 4);
+        game.WaitFor(() => game.Read<int>("_gameState") == WON);
         Assert.Equal(4, game.Get<int>("_creditsCount"));
         game.WaitFor(() => game.Read<int>("_gameNoCount") == number + 1);
         game.WaitIdle();

@@ -215,8 +215,8 @@ public class Game1 : Game
             requestedHeight = (int)((float)GRAPHICS_HEIGHT / Engine.ScreenScaleY);
             if (requestedWidth > displayWidth || requestedHeight > displayHeight)
             {
-                Engine.ScreenScaleX -= 0.5f;
-                Engine.ScreenScaleY -= 0.5f;
+                Engine.ScreenScaleX += 0.5f;
+                Engine.ScreenScaleY += 0.5f;
             }
         }
         while (requestedWidth > displayWidth || requestedHeight > displayHeight);

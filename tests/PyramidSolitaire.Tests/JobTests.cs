@@ -92,6 +92,28 @@ public class JobTests(GameFixture game)
         game.Click(105, 50);
         game.WaitFor(() => game.Read<int>("_gameState") == TITLE);
         Assert.Equal([back.ToString(), "False", "False"], game.ReadSave().Take(3));
+
+        // Started windowed on a display smaller than the layout, the window still fits it.
+        string folder = Directory.CreateTempSubdirectory("pyramid").FullName, plain = Path.Combine(folder, "plain.txt");
+        File.WriteAllLines(plain, ["0", "True", "False"]);
+        EncryptDecrypt.EncryptFile(plain, Path.Combine(folder, "\\My Games\\Pyramid Solitaire\\Pyramid.sco"), Key);
+        using Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1024x600x24") { RedirectStandardOutput = true })!;
+        string display = Environment.GetEnvironmentVariable("DISPLAY")!;
+        Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
+        using Process small = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "PyramidSolitaire")) { WorkingDirectory = folder })!;
+        try
+        {
+            string window = WindowOf(small.Id);
+            Thread.Sleep(1000);
+            int[] client = Geometry(window);
+            Assert.True(client[0] >= 0 && client[1] >= 0 && client[0] + client[2] <= 1024 && client[1] + client[3] <= 600, string.Join(" ", client));
+        }
+        finally
+        {
+            small.Kill();
+            xvfb.Kill();
+            Environment.SetEnvironmentVariable("DISPLAY", display);
+        }
     }
 
     [Fact]

@@ -10,7 +10,7 @@ public static class EncryptDecrypt
     {
         using DES cryptoDes = DES.Create();
 
-        string str = Encoding.ASCII.GetString(cryptoDes.Key);
+        string str = Encoding.Latin1.GetString(cryptoDes.Key);
         return str;
     }
 
@@ -19,8 +19,8 @@ public static class EncryptDecrypt
         using FileStream fileStreamInput = new(sInputFilename, FileMode.Open, FileAccess.Read);
         using FileStream fileStreamOutput = new(sOutputFilename, FileMode.Create, FileAccess.Write);
         using DES cryptoDes = DES.Create();
-        cryptoDes.Key = Encoding.ASCII.GetBytes(sKey);
-        cryptoDes.IV = Encoding.ASCII.GetBytes(sKey);
+        cryptoDes.Key = Encoding.Latin1.GetBytes(sKey);
+        cryptoDes.IV = Encoding.Latin1.GetBytes(sKey);
 
         using CryptoStream cryptoStream = new(fileStreamOutput, cryptoDes.CreateEncryptor(), CryptoStreamMode.Write);
 
@@ -32,14 +32,13 @@ public static class EncryptDecrypt
     public static void DecryptFile(string sInputFilename, string sOutputFilename, string sKey)
     {
         using DES cryptoDes = DES.Create();
-        cryptoDes.Key = Encoding.ASCII.GetBytes(sKey);
-        cryptoDes.IV = Encoding.ASCII.GetBytes(sKey);
+        cryptoDes.Key = Encoding.Latin1.GetBytes(sKey);
+        cryptoDes.IV = Encoding.Latin1.GetBytes(sKey);
 
         using FileStream fileStreamInput = new(sInputFilename, FileMode.Open, FileAccess.Read);
         using CryptoStream cryptoStreamDecr = new(fileStreamInput, cryptoDes.CreateDecryptor(), CryptoStreamMode.Read);
 
-        using StreamWriter fileOutput = new(sOutputFilename);
-        string sTransferEncoding = new StreamReader(cryptoStreamDecr).ReadToEnd();
-        fileOutput.Write(sTransferEncoding);
+        using FileStream fileStreamOutput = new(sOutputFilename, FileMode.Create, FileAccess.Write);
+        cryptoStreamDecr.CopyTo(fileStreamOutput);
     }
 }

@@ -196,13 +196,16 @@ public class RuleTests(GameFixture game)
     {
         string folder = Directory.CreateTempSubdirectory("pyramid").FullName;
         string plain = Path.Combine(folder, "plain"), secret = Path.Combine(folder, "secret"), back = Path.Combine(folder, "back");
-        File.WriteAllText(plain, "3\nTrue\nANNE\n120\n");
+        // The bytes after the text are not UTF-8, and still come back unchanged.
+        File.WriteAllBytes(plain, [.. "3\nTrue\nANNE\n120\n"u8, 0xC3, 0x28, 0xFF]);
         string key = EncryptDecrypt.GenerateKey();
 
         EncryptDecrypt.EncryptFile(plain, secret, key);
         Assert.NotEqual(File.ReadAllBytes(plain), File.ReadAllBytes(secret));
         EncryptDecrypt.DecryptFile(secret, back, key);
-        Assert.Equal(File.ReadAllText(plain), File.ReadAllText(back));
+        Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(back));
+        // A generated key keeps its bytes above 127 instead of turning them all into '?'.
+        Assert.Contains(Enumerable.Range(0, 20).SelectMany(_ => EncryptDecrypt.GenerateKey()), c => c > 127);
     }
 
     [Fact]

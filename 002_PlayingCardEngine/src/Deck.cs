@@ -83,7 +83,7 @@ namespace PlayingCardEngine
         {
             for (int i = 0; i < _totalCards; i++)
             {
-                int randomNum = Rand.Next(_totalCards);
+                int randomNum = Rand.Next(i, _totalCards);
                 (Card[i], Card[randomNum]) = (Card[randomNum], Card[i]);
             }
         }

@@ -46,19 +46,19 @@ namespace PlayingCardEngine
             {
                 case >= 0 and <= 12:
                     Value = cardFrontNo + 1;
-                    Suit = 1;
+                    Suit = Engine.CLUBS;
                     break;
                 case >= 13 and <= 25:
                     Value = cardFrontNo - 12;
-                    Suit = 2;
+                    Suit = Engine.DIAMONDS;
                     break;
                 case >= 26 and <= 38:
                     Value = cardFrontNo - 25;
-                    Suit = 3;
+                    Suit = Engine.HEARTS;
                     break;
                 default:
                     Value = cardFrontNo - 38;
-                    Suit = 4;
+                    Suit = Engine.SPADES;
                     break;
             }
         }
@@ -128,7 +128,7 @@ namespace PlayingCardEngine
 
             foreach (VisualEffects effect in Effect)
             {
-                if (effect.Effect != 0) continue;
+                if (effect.Effect != Engine.EFFECT_NONE) continue;
 
                 Effect.Remove(effect);
                 break;

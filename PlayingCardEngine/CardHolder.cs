@@ -70,7 +70,7 @@ namespace PlayingCardEngine
                 }
             }
 
-            foreach (VisualEffects effect in Effect.Where(effect => effect.Effect == 0))
+            foreach (VisualEffects effect in Effect.Where(effect => effect.Effect == Engine.EFFECT_NONE))
             {
                 Effect.Remove(effect);
                 break;

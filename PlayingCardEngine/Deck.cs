@@ -16,7 +16,7 @@ namespace PlayingCardEngine
         private int _totalCards;
         private readonly List<CardHolder> _cardHolders = new();
         private readonly ContentManager _content;
-        public Card[] Card = new Card[52];
+        public Card[] Card = new Card[ALL_CARDS];
         private readonly List<Undo> _undo = new();
         private readonly ArrayList _dealQueue = new();
         private SpriteBatch _spriteBatch;
@@ -132,7 +132,7 @@ namespace PlayingCardEngine
 
             if (_dealQueue.Count == 0)
             {
-                PlaySound(1);
+                PlaySound(Engine.SFX_DEALCARD);
             }
 
             if (_dealQueue.Contains(oneCard))
@@ -155,7 +155,7 @@ namespace PlayingCardEngine
 
             if (_dealQueue.Count == 0)
             {
-                PlaySound(1);
+                PlaySound(Engine.SFX_DEALCARD);
             }
 
             if (_dealQueue.Contains(oneCard))
@@ -274,7 +274,7 @@ namespace PlayingCardEngine
 
         public bool CardsOffScreen()
         {
-            bool OffScreen = true;
+            bool offScreen = true;
 
             for (int i = 0; i < _totalCards; i++)
             {
@@ -283,10 +283,10 @@ namespace PlayingCardEngine
                 if (Card[i].Position.Y < -Card[i].CardHeight) continue;
                 if (Card[i].Position.Y > GraphicsDevice.Viewport.Height + Card[i].CardHeight) continue;
 
-                OffScreen = false;
+                offScreen = false;
                 break;
             }
-            return OffScreen;
+            return offScreen;
         }
 
         public void CreateUndo(int step, Card card)
@@ -319,10 +319,10 @@ namespace PlayingCardEngine
 
             switch (soundNo)
             {
-                case 1:
+                case Engine.SFX_DEALCARD:
                     _sfxDealCard.Play();
                     break;
-                case 2:
+                case Engine.SFX_SMALL_APPLAUSE:
                     _sfxSmallApplause.Play();
                     break;
                 default:
@@ -335,14 +335,9 @@ namespace PlayingCardEngine
         {
             _spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            SoundEffect cardDeal = _content.Load<SoundEffect>("SFX/CardDeal");
-            _sfxDealCard = cardDeal;
-
-            SoundEffect smallApplause = _content.Load<SoundEffect>("SFX/SmallApplause");
-            _sfxSmallApplause = smallApplause;
-
-            SoundEffect bigApplause = _content.Load<SoundEffect>("SFX/BigApplause");
-            _sfxLargeApplause = bigApplause;
+            _sfxDealCard = _content.Load<SoundEffect>("SFX/CardDeal");
+            _sfxSmallApplause = _content.Load<SoundEffect>("SFX/SmallApplause");
+            _sfxLargeApplause = _content.Load<SoundEffect>("SFX/BigApplause");
         }
 
         public override void Update(GameTime gameTime)
@@ -363,7 +358,7 @@ namespace PlayingCardEngine
                 _dealQueueElapsedTime = 0;
                 if (_dealQueue.Count != 0)
                 {
-                    PlaySound(1);
+                    PlaySound(Engine.SFX_DEALCARD);
                 }
             }
 

@@ -10,8 +10,7 @@ public static class EncryptDecrypt
     {
         using DES cryptoDes = DES.Create();
 
-        string str = Encoding.Latin1.GetString(cryptoDes.Key);
-        return str;
+        return Encoding.Latin1.GetString(cryptoDes.Key);
     }
 
     public static void EncryptFile(string sInputFilename, string sOutputFilename, string sKey)

@@ -166,7 +166,7 @@ namespace PlayingCardEngine
                                    Engine.UiRasterizer,
                                    transformMatrix: Engine.UiTransform);
             Vector2 origin;
-            Rectangle sourceRectangle;
+            Rectangle destinationRectangle;
             foreach (var item in this.menuItem)
             {
                 origin = item.MenuText.Centered
@@ -178,34 +178,33 @@ namespace PlayingCardEngine
                 switch (item.Status)
                 {
                     default:
-                        // Used as the destination rectangle, so every state's texture is stretched
-                        // to the normal texture's size.
-                        sourceRectangle = new Rectangle((int)item.Position.X,
-                                                        (int)item.Position.Y,
-                                                        item.ButtonNormal.Width,
-                                                        item.ButtonNormal.Height);
+                        // Every state's texture is stretched to the normal texture's size.
+                        destinationRectangle = new Rectangle((int)item.Position.X,
+                                                             (int)item.Position.Y,
+                                                             item.ButtonNormal.Width,
+                                                             item.ButtonNormal.Height);
                         this.spriteBatch.Draw(item.ButtonNormal,
-                                              sourceRectangle,
+                                              destinationRectangle,
                                               Color.White *
                                               item.MenuText.Alpha);
                         break;
                     case BUTTON_MOUSEOVER:
-                        sourceRectangle = new Rectangle((int)item.Position.X,
-                                                        (int)item.Position.Y,
-                                                        item.ButtonNormal.Width,
-                                                        item.ButtonNormal.Height);
+                        destinationRectangle = new Rectangle((int)item.Position.X,
+                                                             (int)item.Position.Y,
+                                                             item.ButtonNormal.Width,
+                                                             item.ButtonNormal.Height);
                         this.spriteBatch.Draw(item.ButtonMouseOver,
-                                              sourceRectangle,
+                                              destinationRectangle,
                                               Color.White *
                                               item.MenuText.Alpha);
                         break;
                     case BUTTON_DOWN:
-                        sourceRectangle = new Rectangle((int)item.Position.X,
-                                                        (int)item.Position.Y,
-                                                        item.ButtonNormal.Width,
-                                                        item.ButtonNormal.Height);
+                        destinationRectangle = new Rectangle((int)item.Position.X,
+                                                             (int)item.Position.Y,
+                                                             item.ButtonNormal.Width,
+                                                             item.ButtonNormal.Height);
                         this.spriteBatch.Draw(item.ButtonDown,
-                                              sourceRectangle,
+                                              destinationRectangle,
                                               Color.White *
                                               item.MenuText.Alpha);
                         break;

@@ -106,7 +106,7 @@ namespace PlayingCardEngine
 
             // Removes one finished effect per call. The break also ends the enumeration once the
             // list has changed, which would otherwise throw.
-            foreach (var item in this.Effect.Where(effect => effect.Effect == 0))
+            foreach (var item in this.Effect.Where(effect => effect.Effect == Engine.EFFECT_NONE))
             {
                 this.Effect.Remove(item);
                 break;

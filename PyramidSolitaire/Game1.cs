@@ -16,8 +16,7 @@ public class Game1 : Game
     #region Constants
 
     /// <summary>
-    /// Card.Area and Card.LastArea hold these values. Some deal and count calls pass them as bare
-    /// numbers (1 for the deck, 2 for the pyramid), so renumbering must cover those calls too.
+    /// Card.Area and Card.LastArea hold these values.
     /// </summary>
     private const int AREA_OFFSCREEN = 0;                 // Card not being used
     private const int AREA_DECK = 1;                      // Undealt cards
@@ -92,7 +91,7 @@ public class Game1 : Game
     private SpriteBatch? _spriteBatch;
     private Texture2D? _background;
 
-    private readonly System.Random _rand = new();
+    private readonly Random _rand = new();
     private Deck? _deck;
     private Deck? _optionsDeck;
     private Deck? _yesNoDeck;
@@ -211,8 +210,8 @@ public class Game1 : Game
         int requestedWidth, requestedHeight;
         do
         {
-            requestedWidth = (int)((float)GRAPHICS_WIDTH / Engine.ScreenScaleX);
-            requestedHeight = (int)((float)GRAPHICS_HEIGHT / Engine.ScreenScaleY);
+            requestedWidth = (int)(GRAPHICS_WIDTH / Engine.ScreenScaleX);
+            requestedHeight = (int)(GRAPHICS_HEIGHT / Engine.ScreenScaleY);
             if (requestedWidth > displayWidth || requestedHeight > displayHeight)
             {
                 Engine.ScreenScaleX += 0.5f;
@@ -223,8 +222,8 @@ public class Game1 : Game
 
         // The window is the layout size divided by the current scale. This size is also kept as
         // the windowed size to return to when leaving full screen.
-        _graphics.PreferredBackBufferWidth = (int)((float)GRAPHICS_WIDTH / Engine.ScreenScaleX);
-        _graphics.PreferredBackBufferHeight = (int)((float)GRAPHICS_HEIGHT / Engine.ScreenScaleY);
+        _graphics.PreferredBackBufferWidth = (int)(GRAPHICS_WIDTH / Engine.ScreenScaleX);
+        _graphics.PreferredBackBufferHeight = (int)(GRAPHICS_HEIGHT / Engine.ScreenScaleY);
         _windowedWidth = _graphics.PreferredBackBufferWidth;
         _windowedHeight = _graphics.PreferredBackBufferHeight;
         _graphics.ApplyChanges();
@@ -290,31 +289,28 @@ public class Game1 : Game
             GRAPHICS_WIDTH,
             GRAPHICS_HEIGHT);
 
-        // Holder positions match the bare coordinates used in the move and deal calls (waste
-        // 750,50; stock 880,50; deck 1010,50; pair 880/1010,250; played 1010,450), so a change to
-        // one must be matched in the others.
-        _cardholderWaste = _deck!.CreateCardHolder(POS_WASTE_LEFT, 50);
+        _cardholderWaste = _deck!.CreateCardHolder(POS_WASTE_LEFT, POS_WASTE_TOP);
         _cardholderWaste.Alpha = 0.0f;
 
-        _cardholderStock = _deck.CreateCardHolder(880, 50);
+        _cardholderStock = _deck.CreateCardHolder(POS_STOCK_LEFT, POS_STOCK_TOP);
         _cardholderStock.Alpha = 0.0f;
 
-        _cardholderDeck = _deck.CreateCardHolder(1010, 50);
+        _cardholderDeck = _deck.CreateCardHolder(POS_DECK_LEFT, POS_DECK_TOP);
         _cardholderDeck.Alpha = 0.0f;
 
-        _cardholderCard1 = _deck.CreateCardHolder(880, 250);
+        _cardholderCard1 = _deck.CreateCardHolder(POS_CARD1_LEFT, POS_CARD1_TOP);
         _cardholderCard1.Alpha = 0.0f;
 
-        _cardholderCard2 = _deck.CreateCardHolder(1010, 250);
+        _cardholderCard2 = _deck.CreateCardHolder(POS_CARD2_LEFT, POS_CARD2_TOP);
         _cardholderCard2.Alpha = 0.0f;
 
-        _cardholderPlayed = _deck.CreateCardHolder(1010, POS_CARD_PLAYED_TOP);
+        _cardholderPlayed = _deck.CreateCardHolder(POS_CARD_PLAYED_LEFT, POS_CARD_PLAYED_TOP);
         _cardholderPlayed.Alpha = 0.0f;
 
-        _cardholderOptionsBack = _deck.CreateCardHolder(800, POS_CARD_BACK_SELECTED_TOP);
+        _cardholderOptionsBack = _deck.CreateCardHolder(POS_CARD_BACK_SELECTED_LEFT, POS_CARD_BACK_SELECTED_TOP);
         _cardholderOptionsBack.Alpha = 0.0f;
         
-        _cardholderOptionsSound = _deck.CreateCardHolder(800, POS_CARD_SOUND_TOP);
+        _cardholderOptionsSound = _deck.CreateCardHolder(POS_CARD_SOUND_LEFT, POS_CARD_SOUND_TOP);
         _cardholderOptionsSound.Alpha = 0.0f;
 
         _cardholderOptionsFullScreen = _deck.CreateCardHolder(POS_CARD_FULLSCREEN_LEFT, POS_CARD_FULLSCREEN_TOP);
@@ -329,77 +325,77 @@ public class Game1 : Game
         }
 
         // -1000, -1000 parks cards off screen until they are dealt.
-        _optionsDeck!.PositionDeck(-1000, -1000, 0, false);
+        _optionsDeck!.PositionDeck(-1000, -1000, AREA_OFFSCREEN, false);
         _optionsDeck.Active = false;
 
         _yesNoDeck!.AddYesNoCard(0);
         _yesNoDeck.AddYesNoCard(1);
 
-        _yesNoDeck.PositionDeck(-1000, -1000, 0, false);
+        _yesNoDeck.PositionDeck(-1000, -1000, AREA_OFFSCREEN, false);
 
         _yesNoDeck.Card[0].FaceUp = _soundEnabled;
         _yesNoDeck.Card[1].FaceUp = _fullScreenEnabled;
 
         _yesNoDeck.Active = false;
 
-        _textWaste = _textBeneathCards!.CreateText(1, "Waste: 0", 750, 30, Color.Yellow, true);
+        _textWaste = _textBeneathCards!.CreateText(ScreenTexts.SMALL_FONT, "Waste: 0", 750, 30, Color.Yellow, true);
         _textWaste.Alpha = 0.0f;
 
-        _textStock = _textBeneathCards.CreateText(1, "Stock", 880, 30, Color.Yellow, true);
+        _textStock = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Stock", 880, 30, Color.Yellow, true);
         _textStock.Alpha = 0.0f;
 
-        _textDeck = _textBeneathCards.CreateText(1, "Deck: 0", 1010, 30, Color.Yellow, true);
+        _textDeck = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Deck: 0", 1010, 30, Color.Yellow, true);
         _textDeck.Alpha = 0.0f;
 
-        _textCard1 = _textBeneathCards.CreateText(1, "Card 1", 880, 230, Color.Yellow, true);
+        _textCard1 = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Card 1", 880, 230, Color.Yellow, true);
         _textCard1.Alpha = 0.0f;
 
-        _textCard2 = _textBeneathCards.CreateText(1, "Card 2", 1010, 230, Color.Yellow, true);
+        _textCard2 = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Card 2", 1010, 230, Color.Yellow, true);
         _textCard2.Alpha = 0.0f;
 
-        _textScore = _textBeneathCards.CreateText(1, "Score: 0", 1010, 430, Color.Yellow, true);
+        _textScore = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Score: 0", 1010, 430, Color.Yellow, true);
         _textScore.Alpha = 0.0f;
 
-        _textCredits = _textBeneathCards.CreateText(2, "Credits: 0", 160, 630, Color.Yellow, true);
+        _textCredits = _textBeneathCards.CreateText(ScreenTexts.MEDIUM_FONT, "Credits: 0", 160, 630, Color.Yellow, true);
         _textCredits.Alpha = 0.0f;
 
-        _textGameNo = _textBeneathCards.CreateText(2, "Game: 0", 450, 630, Color.Yellow, true);
+        _textGameNo = _textBeneathCards.CreateText(ScreenTexts.MEDIUM_FONT, "Game: 0", 450, 630, Color.Yellow, true);
         _textGameNo.Alpha = 0.0f;
 
-        _textTotalScore = _textBeneathCards.CreateText(2, "Total Score: 0", 700, 630, Color.Yellow, true);
+        _textTotalScore = _textBeneathCards.CreateText(ScreenTexts.MEDIUM_FONT, "Total Score: 0", 700, 630, Color.Yellow, true);
         _textTotalScore.Alpha = 0.0f;
 
-        _textMessageShadow = _textAboveCards!.CreateText(3, "", 0, 0, Color.Black, true);
+        _textMessageShadow = _textAboveCards!.CreateText(ScreenTexts.LARGE_FONT, "", 0, 0, Color.Black, true);
         _textMessageShadow.Alpha = 0.0f;
 
-        _textMessage = _textAboveCards.CreateText(3, "", 0, 0, Color.LightBlue, true);
+        _textMessage = _textAboveCards.CreateText(ScreenTexts.LARGE_FONT, "", 0, 0, Color.LightBlue, true);
         _textMessage.Alpha = 0.0f;
 
-        _textOptionsBack = _textBeneathCards.CreateText(1, "Selected Deck", 800, 368, Color.Yellow, true);
+        _textOptionsBack = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Selected Deck", 800, 368, Color.Yellow, true);
         _textOptionsBack.Alpha = 0.0f;
         
-        _textSoundOnOff = _textBeneathCards.CreateText(1, "Sound", 800, 100, Color.Yellow, true);
+        _textSoundOnOff = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Sound", 800, 100, Color.Yellow, true);
         _textSoundOnOff.Alpha = 0.0f;
 
-        _textFullScreenOnOff = _textBeneathCards.CreateText(1, "Full Screen", 930, 100, Color.Yellow, true);
+        _textFullScreenOnOff = _textBeneathCards.CreateText(ScreenTexts.SMALL_FONT, "Full Screen", 930, 100, Color.Yellow, true);
         _textFullScreenOnOff.Alpha = 0.0f;
 
-        _textTitle[0] = _textAboveCards.CreateText(4, "P", 0, 0, Color.Cyan, true);
-        _textTitle[1] = _textAboveCards.CreateText(4, "Y", 0, 0, Color.Cyan, true);
-        _textTitle[2] = _textAboveCards.CreateText(4, "R", 0, 0, Color.Cyan, true);
-        _textTitle[3] = _textAboveCards.CreateText(4, "A", 0, 0, Color.Cyan, true);
-        _textTitle[4] = _textAboveCards.CreateText(4, "M", 0, 0, Color.Cyan, true);
-        _textTitle[5] = _textAboveCards.CreateText(4, "I", 0, 0, Color.Cyan, true);
-        _textTitle[6] = _textAboveCards.CreateText(4, "D", 0, 0, Color.Cyan, true);
-        _textTitle[7] = _textAboveCards.CreateText(4, "S", 0, 0, Color.Cyan, true);
-        _textTitle[8] = _textAboveCards.CreateText(4, "O", 0, 0, Color.Cyan, true);
-        _textTitle[9] = _textAboveCards.CreateText(4, "L", 0, 0, Color.Cyan, true);
-        _textTitle[10] = _textAboveCards.CreateText(4, "I", 0, 0, Color.Cyan, true);
-        _textTitle[11] = _textAboveCards.CreateText(4, "T", 0, 0, Color.Cyan, true);
-        _textTitle[12] = _textAboveCards.CreateText(4, "A", 0, 0, Color.Cyan, true);
-        _textTitle[13] = _textAboveCards.CreateText(4, "I", 0, 0, Color.Cyan, true);
-        _textTitle[14] = _textAboveCards.CreateText(4, "R", 0, 0, Color.Cyan, true);
-        _textTitle[15] = _textAboveCards.CreateText(4, "E", 0, 0, Color.Cyan, true);
+        _textTitle[0] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "P", 0, 0, Color.Cyan, true);
+        _textTitle[1] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "Y", 0, 0, Color.Cyan, true);
+        _textTitle[2] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "R", 0, 0, Color.Cyan, true);
+        _textTitle[3] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "A", 0, 0, Color.Cyan, true);
+        _textTitle[4] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "M", 0, 0, Color.Cyan, true);
+        _textTitle[5] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "I", 0, 0, Color.Cyan, true);
+        _textTitle[6] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "D", 0, 0, Color.Cyan, true);
+        _textTitle[7] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "S", 0, 0, Color.Cyan, true);
+        _textTitle[8] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "O", 0, 0, Color.Cyan, true);
+        _textTitle[9] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "L", 0, 0, Color.Cyan, true);
+        _textTitle[10] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "I", 0, 0, Color.Cyan, true);
+        _textTitle[11] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "T", 0, 0, Color.Cyan, true);
+        _textTitle[12] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "A", 0, 0, Color.Cyan, true);
+        _textTitle[13] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "I", 0, 0, Color.Cyan, true);
+        _textTitle[14] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "R", 0, 0, Color.Cyan, true);
+        _textTitle[15] = _textAboveCards.CreateText(ScreenTexts.TITLE_FONT, "E", 0, 0, Color.Cyan, true);
 
         // PYRAMID letters rest 65 apart on y 50 starting at x 355; SOLITAIRE letters rest 50 apart
         // on y 100 starting at x 350. The title and high-score code move them back to these same
@@ -418,53 +414,53 @@ public class Game1 : Game
         {
             _textTitle[i]!.Alpha = 0.0f;
             _textTitle[i]!.Visible = false;
-            _textTitle[i]!.AddEffect(1, 0.08f);
+            _textTitle[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.08f);
         }
 
-        _copyrightMessage = _textAboveCards.CreateText(1, "v2.1.2 - Copyright (c) Sam Example, 2013 to 2026", 0, 0, Color.Cyan, true);
+        _copyrightMessage = _textAboveCards.CreateText(ScreenTexts.SMALL_FONT, "v2.1.2 - Copyright (c) Sam Example, 2013 to 2026", 0, 0, Color.Cyan, true);
         _copyrightMessage.PositionText(VirtualX(550), VirtualY(630));
         _copyrightMessage.Alpha = 0;
         _copyrightMessage.Visible = false;
 
-        _highScoreNumberCaption = _textAboveCards.CreateText(2, "No", 0, 0, Color.Cyan, false);
+        _highScoreNumberCaption = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "No", 0, 0, Color.Cyan, false);
         _highScoreNumberCaption.Visible = false;
         _highScoreNumberCaption.Alpha = 0;
 
-        _highScoreNameCaption = _textAboveCards.CreateText(2, "Name", 0, 0, Color.Cyan, false);
+        _highScoreNameCaption = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Name", 0, 0, Color.Cyan, false);
         _highScoreNameCaption.Visible = false;
         _highScoreNameCaption.Alpha = 0;
 
-        _highScoreDateCaption = _textAboveCards.CreateText(2, "Date", 0, 0, Color.Cyan, false);
+        _highScoreDateCaption = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Date", 0, 0, Color.Cyan, false);
         _highScoreDateCaption.Visible = false;
         _highScoreDateCaption.Alpha = 0;
 
-        _highScoreCaption = _textAboveCards.CreateText(2, "Score", 0, 0, Color.Cyan, false);
+        _highScoreCaption = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Score", 0, 0, Color.Cyan, false);
         _highScoreCaption.Visible = false;
         _highScoreCaption.Alpha = 0;
 
-        _newHighScoreMessage = _textAboveCards.CreateText(3, "New High Score!", 0, 0, Color.Cyan, true);
+        _newHighScoreMessage = _textAboveCards.CreateText(ScreenTexts.LARGE_FONT, "New High Score!", 0, 0, Color.Cyan, true);
         _newHighScoreMessage.Visible = false;
         _newHighScoreMessage.Alpha = 0;
 
-        _highScoreInstructions = _textAboveCards.CreateText(2, "Enter your name for the High Score Table and press ENTER", 0, 0, Color.Cyan, true);
+        _highScoreInstructions = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Enter your name for the High Score Table and press ENTER", 0, 0, Color.Cyan, true);
         _highScoreInstructions.Visible = false;
         _highScoreInstructions.Alpha = 0;
 
         for (int i = 0; i < 10; i++)
         {
-            _highScoreNumber[i] = _textAboveCards.CreateText(2, (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0, Color.LightBlue, false);
+            _highScoreNumber[i] = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0, Color.LightBlue, false);
             _highScoreNumber[i]!.Visible = false;
             _highScoreNumber[i]!.Alpha = 0;
 
-            _highScoreName[i] = _textAboveCards.CreateText(2, "Pyramid Solitaire", 0, 0, Color.LightBlue, false);
+            _highScoreName[i] = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Pyramid Solitaire", 0, 0, Color.LightBlue, false);
             _highScoreName[i]!.Visible = false;
             _highScoreName[i]!.Alpha = 0;
 
-            _highScoreDate[i] = _textAboveCards.CreateText(2, "-", 0, 0, Color.LightBlue, false);
+            _highScoreDate[i] = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "-", 0, 0, Color.LightBlue, false);
             _highScoreDate[i]!.Visible = false;
             _highScoreDate[i]!.Alpha = 0;
 
-            _highScore[i] = _textAboveCards.CreateText(2, "0", 0, 0, Color.LightBlue, false);
+            _highScore[i] = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "0", 0, 0, Color.LightBlue, false);
             _highScore[i]!.Visible = false;
             _highScore[i]!.Alpha = 0;
         }
@@ -485,14 +481,14 @@ public class Game1 : Game
 
         // Built after LoadData so the saved back is used from the start.
         _deck.CreateDeck(_cardBack);
-        _deck.PositionDeck(-1000, -1000, 0, false);
+        _deck.PositionDeck(-1000, -1000, AREA_OFFSCREEN, false);
 
-        _optionsTitle = _textAboveCards.CreateText(2, "Options", 0, 0, Color.Cyan, true);
+        _optionsTitle = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Options", 0, 0, Color.Cyan, true);
         _optionsTitle.PositionText(VirtualX(550), VirtualY(50));
         _optionsTitle.Alpha = 0;
         _optionsTitle.Visible = false;
 
-        _optionsMessage = _textAboveCards.CreateText(2, "Select a card design from the pyramid, or a card on the right to toggle other options.", 0, 0, Color.Cyan, true);
+        _optionsMessage = _textAboveCards.CreateText(ScreenTexts.MEDIUM_FONT, "Select a card design from the pyramid, or a card on the right to toggle other options.", 0, 0, Color.Cyan, true);
         _optionsMessage.PositionText(VirtualX(550), VirtualY(630));
         _optionsMessage.Alpha = 0;
         _optionsMessage.Visible = false;
@@ -543,7 +539,7 @@ public class Game1 : Game
                         Engine.SoundEnabled = false;
 
                         _deck!.ShuffleDeck();
-                        _deck.PositionDeck(1200, -100, 1, false);
+                        _deck.PositionDeck(1200, -100, AREA_DECK, false);
 
                         Engine.Dealspeed = 0.03;
 
@@ -555,7 +551,7 @@ public class Game1 : Game
                         {
                             for (int j = 0; j < i + 1; j++)
                             {
-                                _deck.DealCard(1, 2, pos + (120 * j), 120 + (67 * i), 5, false);
+                                _deck.DealCard(AREA_DECK, AREA_PYRAMID, pos + (120 * j), 120 + (67 * i), 5, false);
                             }
                             pos = pos - 60;
                         }
@@ -597,7 +593,7 @@ public class Game1 : Game
                         }
 
                         _copyrightMessage!.MoveText(VirtualX(550), VirtualY(630), 3);
-                        _copyrightMessage.AddEffect(1, 0.02f);
+                        _copyrightMessage.AddEffect(Engine.EFFECT_FADEIN, 0.02f);
                         _copyrightMessage.Visible = true;
 
                         break;
@@ -610,7 +606,7 @@ public class Game1 : Game
                         {
                             if (_deck!.Card[i].Area == AREA_PYRAMID)
                             {
-                                _deck.DealCard(_deck.Card[i].Area, 1, 1200, -100, 5, false);
+                                _deck.DealCard(_deck.Card[i].Area, AREA_DECK, 1200, -100, 5, false);
                             }
                         }
                         // Letters return to the resting places first set in LoadContent.
@@ -622,7 +618,7 @@ public class Game1 : Game
                         {
                             _textTitle[i]!.MoveText(VirtualX(350 + (50 * (i - 7))), VirtualY(100), 3);
                         }
-                        _copyrightMessage!.AddEffect(2, 0.08f);
+                        _copyrightMessage!.AddEffect(Engine.EFFECT_FADEOUT, 0.08f);
                         _copyrightMessage.MoveText(VirtualX(550), VirtualY(680), 3);
 
                         ShowHighScores();
@@ -672,7 +668,7 @@ public class Game1 : Game
                             {
                                 if (_optionsDeck.Card[idx] == selected)
                                 {
-                                    _optionsDeck.Card[idx].MoveCard(800, 388, 0, 5);
+                                    _optionsDeck.Card[idx].MoveCard(POS_CARD_BACK_SELECTED_LEFT, POS_CARD_BACK_SELECTED_TOP, AREA_OFFSCREEN, 5);
                                     // The card's index is the back number stored in _cardBack and
                                     // saved.
                                     _cardBack = idx;
@@ -680,13 +676,13 @@ public class Game1 : Game
                                 }
                                 else
                                 {
-                                    _optionsDeck.Card[idx].MoveCard(pos + (120 * j), 120 + (67 * i), 2, 5);
+                                    _optionsDeck.Card[idx].MoveCard(pos + (120 * j), 120 + (67 * i), AREA_PYRAMID, 5);
                                 }
                                 idx++;
                             }
                             pos -= 60;
                         }
-                        _deck!.PlaySound(1);
+                        _deck!.PlaySound(Engine.SFX_DEALCARD);
                     }
                     else
                     {
@@ -708,7 +704,7 @@ public class Game1 : Game
                                 _fullScreenEnabled = !_fullScreenEnabled;
                                 ApplyDisplayMode(_fullScreenEnabled);
                             }
-                            _deck!.PlaySound(1);
+                            _deck!.PlaySound(Engine.SFX_DEALCARD);
                         }
                     }
                 }
@@ -758,9 +754,9 @@ public class Game1 : Game
 
                 _menuItemSelected = _inGameMenu!.ItemSelected;
 
-                _inGameMenu.EnableItem(2, _undoEnabled);
-                _inGameMenu.Text(1, _creditsCount > 0 ? "Deal" : "End Game");
-                _inGameMenu.EnableItem(3, CardsAvailableToPlay());
+                _inGameMenu.EnableItem(IN_GAME_MENU_UNDO, _undoEnabled);
+                _inGameMenu.Text(IN_GAME_MENU_DEAL, _creditsCount > 0 ? "Deal" : "End Game");
+                _inGameMenu.EnableItem(IN_GAME_MENU_HINT, CardsAvailableToPlay());
 
                 // A click made while cards are still animating is queued instead of acted on; once
                 // movement stops it is replayed without a new click. Each queued click replaces
@@ -808,8 +804,8 @@ public class Game1 : Game
                                                 ClearUndo();
                                                 _undoEnabled = true;
                                                 _deck.CreateUndo(1, _card1);
-                                                _deck.MoveCard(_card1, 880, 250, AREA_CARD1, 10);
-                                                _deck.PlaySound(1);
+                                                _deck.MoveCard(_card1, POS_CARD1_LEFT, POS_CARD1_TOP, AREA_CARD1, 10);
+                                                _deck.PlaySound(Engine.SFX_DEALCARD);
 
                                                 // A king (13) is played alone and scores 1. It goes
                                                 // on to the played pile later, once it has finished
@@ -818,12 +814,12 @@ public class Game1 : Game
                                                 {
                                                     _disableMouseClicking = true;
                                                     _scoreCount++;
-                                                    _textScore!.AddEffect(5, 0.1f);
+                                                    _textScore!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.1f);
                                                     // A per-hand score of 30 pays one extra credit.
                                                     if (_scoreCount == 30)
                                                     {
                                                         AddBonusCredits("Extra credit awarded!", 1);
-                                                        _deck.PlaySound(2);
+                                                        _deck.PlaySound(Engine.SFX_SMALL_APPLAUSE);
                                                     }
                                                     _totalScoreCount++;
                                                     CheckPyramidForExposedCards();
@@ -838,8 +834,8 @@ public class Game1 : Game
                                                         {
                                                             _deckCount--;
                                                             _stock = _deck.CardAtTop(AREA_DECK);
-                                                            _deck.CreateUndo(AREA_DECK, _stock);
-                                                            _deck.DealCard(AREA_DECK, AREA_STOCK, 880, 50, 10, true);
+                                                            _deck.CreateUndo(1, _stock);
+                                                            _deck.DealCard(AREA_DECK, AREA_STOCK, POS_STOCK_LEFT, POS_STOCK_TOP, 10, true);
                                                         }
                                                     }
                                                     else if (_card1.LastArea == AREA_WASTE)
@@ -854,13 +850,13 @@ public class Game1 : Game
                                                 _card2 = cardSelected;
                                                 _deck.CreateUndo(1, _card2);
                                                 _undoEnabled = true;
-                                                _deck.MoveCard(_card2, 1010, 250, AREA_CARD2, 10);
-                                                _deck.PlaySound(1);
+                                                _deck.MoveCard(_card2, POS_CARD2_LEFT, POS_CARD2_TOP, AREA_CARD2, 10);
+                                                _deck.PlaySound(Engine.SFX_DEALCARD);
 
                                                 if (_card1.Value + _card2.Value == 13)
                                                 {
                                                     _scoreCount += 2;
-                                                    _textScore!.AddEffect(5, 0.1f);
+                                                    _textScore!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.1f);
                                                     // A pair adds 2, so the score can step from 29 to
                                                     // 31; checking both values still pays the credit
                                                     // once on crossing 30. A king taking the score from
@@ -868,7 +864,7 @@ public class Game1 : Game
                                                     if ((_scoreCount == 30) || (_scoreCount == 31))
                                                     {
                                                         AddBonusCredits("Extra credit awarded!", 1);
-                                                        _deck.PlaySound(2);
+                                                        _deck.PlaySound(Engine.SFX_SMALL_APPLAUSE);
                                                     }
                                                     _totalScoreCount += 2;
                                                     CheckPyramidForExposedCards();
@@ -876,12 +872,12 @@ public class Game1 : Game
                                                     {
                                                         _stockUndo = _stock;
                                                         _stock = null;
-                                                        if (_deck.CardsInArea(1) > 0)
+                                                        if (_deck.CardsInArea(AREA_DECK) > 0)
                                                         {
                                                             _deckCount--;
                                                             _stock = _deck.CardAtTop(AREA_DECK);
-                                                            _deck.CreateUndo(AREA_DECK, _stock);
-                                                            _deck.DealCard(AREA_DECK, AREA_STOCK, 880, 50, 10, true);
+                                                            _deck.CreateUndo(1, _stock);
+                                                            _deck.DealCard(AREA_DECK, AREA_STOCK, POS_STOCK_LEFT, POS_STOCK_TOP, 10, true);
                                                         }
                                                     }
                                                     // At most one of the pair can come from the waste,
@@ -911,16 +907,16 @@ public class Game1 : Game
                                             if (_stock is not null)
                                             {
                                                 _wasteCount++;
-                                                _deck.CreateUndo(AREA_DECK, _stock);
+                                                _deck.CreateUndo(1, _stock);
                                                 _stockUndo = _stock;
-                                                _deck.MoveCard(_stock, 750, 50, AREA_WASTE, 10, true);
+                                                _deck.MoveCard(_stock, POS_WASTE_LEFT, POS_WASTE_TOP, AREA_WASTE, 10, true);
                                             }
                                             // A clicked card in the deck area means the deck is
                                             // not empty, so CardAtTop has a card to return.
                                             _deckCount--;
                                             _stock = _deck.CardAtTop(AREA_DECK);
-                                            _deck.CreateUndo(AREA_DECK, _stock);
-                                            _deck.DealCard(AREA_DECK, AREA_STOCK, 880, 50, 10, true);
+                                            _deck.CreateUndo(1, _stock);
+                                            _deck.DealCard(AREA_DECK, AREA_STOCK, POS_STOCK_LEFT, POS_STOCK_TOP, 10, true);
                                         }
 
                                         break;
@@ -932,8 +928,8 @@ public class Game1 : Game
                                         // nothing was played.
                                         ClearUndo();
                                         _undoEnabled = false;
-                                        _deck.MoveCard(_card1!, _card1!.LastPosition.X, _card1.LastPosition.Y, _card1.LastArea, 10, (_card1.LastArea == AREA_WASTE) || (_card1.LastArea == AREA_PYRAMID) ? false : true);
-                                        _deck.PlaySound(1);
+                                        _deck.MoveCard(_card1!, _card1!.LastPosition.X, _card1.LastPosition.Y, _card1.LastArea, 10, (_card1.LastArea != AREA_WASTE) && (_card1.LastArea != AREA_PYRAMID));
+                                        _deck.PlaySound(Engine.SFX_DEALCARD);
                                         _card1 = null;
 
                                         break;
@@ -957,7 +953,7 @@ public class Game1 : Game
                             // the selection and the play.
                             _deck.CreateUndo(2, _card1);
                             _undoEnabled = true;
-                            _deck.MoveCard(_card1, 1010, 450, AREA_PLAYED, 10, true);
+                            _deck.MoveCard(_card1, POS_CARD_PLAYED_LEFT, POS_CARD_PLAYED_TOP, AREA_PLAYED, 10, true);
                             _card1 = null;
                         }
                         else if (_card2 is not null)
@@ -966,11 +962,11 @@ public class Game1 : Game
                             {
                                 _deck.CreateUndo(2, _card1);
                                 _undoEnabled = true;
-                                _deck.MoveCard(_card1, 1010, 450, AREA_PLAYED, 10, true);
+                                _deck.MoveCard(_card1, POS_CARD_PLAYED_LEFT, POS_CARD_PLAYED_TOP, AREA_PLAYED, 10, true);
                                 _card1 = null;
 
                                 _deck.CreateUndo(2, _card2);
-                                _deck.MoveCard(_card2, 1010, 450, AREA_PLAYED, 10, true);
+                                _deck.MoveCard(_card2, POS_CARD_PLAYED_LEFT, POS_CARD_PLAYED_TOP, AREA_PLAYED, 10, true);
                                 _card2 = null;
                             }
                             else
@@ -979,9 +975,9 @@ public class Game1 : Game
                                 // is nothing to undo.
                                 ClearUndo();
                                 _undoEnabled = false;
-                                _deck.MoveCard(_card2, _card2.LastPosition.X, _card2.LastPosition.Y, _card2.LastArea, 10, (_card2.LastArea == AREA_WASTE) || (_card2.LastArea == AREA_PYRAMID) ? false : true);
+                                _deck.MoveCard(_card2, _card2.LastPosition.X, _card2.LastPosition.Y, _card2.LastArea, 10, (_card2.LastArea != AREA_WASTE) && (_card2.LastArea != AREA_PYRAMID));
                                 _card2 = null;
-                                _deck.MoveCard(_card1, _card1.LastPosition.X, _card1.LastPosition.Y, _card1.LastArea, 10, (_card1.LastArea == AREA_WASTE) || (_card1.LastArea == AREA_PYRAMID) ? false : true);
+                                _deck.MoveCard(_card1, _card1.LastPosition.X, _card1.LastPosition.Y, _card1.LastArea, 10, (_card1.LastArea != AREA_WASTE) && (_card1.LastArea != AREA_PYRAMID));
                                 _card1 = null;
                             }
                         }
@@ -1006,9 +1002,9 @@ public class Game1 : Game
                         // Next(5, 20) excludes 20, so scales run from 0.5 to 1.9, and the move's
                         // last argument (scale / 3) runs from about 0.17 to 0.63.
                         _deck.Card[i].Scale = _rand.Next(5, 20) / 10.0f;
-                        _deck.Card[i].MoveCard(_deck.Card[i].Position.X, 660 + (_deck.Card[i].CardHeight * 4), 0, (_deck.Card[i].Scale / 3));
+                        _deck.Card[i].MoveCard(_deck.Card[i].Position.X, GRAPHICS_HEIGHT + (_deck.Card[i].CardHeight * 4), AREA_OFFSCREEN, (_deck.Card[i].Scale / 3));
                         _deck.Card[i].TurningContinuously = true;
-                        _deck.Card[i].TurningSpeed = (float)_rand.Next(1, 10);
+                        _deck.Card[i].TurningSpeed = _rand.Next(1, 10);
                     }
                     // NEW_HAND waits for these cards to finish moving or to leave the screen
                     // before dealing.
@@ -1025,10 +1021,10 @@ public class Game1 : Game
                 {
                     for (int i = 51; i >= 0; i--)
                     {
-                        _deck.Card[i].MoveCard(1200, 50, 0, 10);
+                        _deck.Card[i].MoveCard(1200, 50, AREA_OFFSCREEN, 10);
                     }
 
-                    _textTotalScore!.AddEffect(2, 0.03f);
+                    _textTotalScore!.AddEffect(Engine.EFFECT_FADEOUT, 0.03f);
 
                     // -1 means no new entry; in that case NEW_HIGH_SCORE goes straight back to the
                     // title.
@@ -1081,8 +1077,8 @@ public class Game1 : Game
                         // Saved only after the name is confirmed, so the file never holds an entry
                         // that is still being typed.
                         SaveData();
-                        _newHighScoreMessage!.AddEffect(2, 0.1f);
-                        _highScoreInstructions!.AddEffect(2, 0.1f);
+                        _newHighScoreMessage!.AddEffect(Engine.EFFECT_FADEOUT, 0.1f);
+                        _highScoreInstructions!.AddEffect(Engine.EFFECT_FADEOUT, 0.1f);
                         _newHighScorePosition = -1;
                     }
                 }
@@ -1105,7 +1101,7 @@ public class Game1 : Game
                     {
                         _textTitle[i]!.Alpha = 0.0f;
                         _textTitle[i]!.Visible = true;
-                        _textTitle[i]!.AddEffect(1, 0.08f);
+                        _textTitle[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.08f);
                     }
 
                     _mainMenu!.Visible = true;
@@ -1189,13 +1185,13 @@ public class Game1 : Game
         _gameNoCount = 0;
         _totalScoreCount = 0;
 
-        _deck!.PositionDeck(1010, 50, 1, false);
+        _deck!.PositionDeck(POS_DECK_LEFT, POS_DECK_TOP, AREA_DECK, false);
 
-        _textCredits!.AddEffect(1, 0.05f);
-        _textGameNo!.AddEffect(1, 0.05f);
-        _textTotalScore!.AddEffect(1, 0.05f);
+        _textCredits!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+        _textGameNo!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+        _textTotalScore!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
         // FadeTexts does not cover _textTotalScore, which gets its own effect here and in ENDGAME.
-        FadeTexts(1, 0.05f, 1);
+        FadeTexts(Engine.EFFECT_FADEIN, 0.05f, 1);
 
         _undoEnabled = false;
 
@@ -1209,12 +1205,12 @@ public class Game1 : Game
         if (wonHand)
         {
             AddBonusCredits("Two extra credits awarded!", 2);
-            _deck!.PlaySound(3);
+            _deck!.PlaySound(Engine.SFX_LARGE_APPLAUSE);
             for (int i = 51; i >= 0; i--)
             {
                 // Cards fly to random points 200 to 500 pixels above the top edge;
                 // WON_GAME_ANIMATION waits until all of them are off screen.
-                _deck.Card[i].MoveCard(_rand.Next(0, GRAPHICS_WIDTH), _rand.Next(-500, -200), 0, 4);
+                _deck.Card[i].MoveCard(_rand.Next(0, GRAPHICS_WIDTH), _rand.Next(-500, -200), AREA_OFFSCREEN, 4);
             }
             _undoEnabled = false;
             _gameState = GAME_STATE_WON_GAME_ANIMATION;
@@ -1224,8 +1220,8 @@ public class Game1 : Game
             for (int i = 51; i >= 0; i--)
             {
                 // A lost hand drops each card 610 pixels (660 - 50) while it fades.
-                _deck!.Card[i].MoveCard(_deck.Card[i].Position.X, 660 + _deck.Card[i].Position.Y - 50, 0, 4);
-                _deck.Card[i].AddEffect(2, 0.1f);
+                _deck!.Card[i].MoveCard(_deck.Card[i].Position.X, 660 + _deck.Card[i].Position.Y - 50, AREA_OFFSCREEN, 4);
+                _deck.Card[i].AddEffect(Engine.EFFECT_FADEOUT, 0.1f);
             }
             _undoEnabled = false;
             _gameState = GAME_STATE_NEW_HAND;
@@ -1240,21 +1236,21 @@ public class Game1 : Game
             // The offset grows by one pixel for every ten cards already in the deck, giving the
             // collected stack some depth; 30 cards give 3 pixels.
             int offset = _deck!.CardsInArea(AREA_DECK) / 10;
-            _deck.DealCard(_deck.Card[i].Area, 1, 1010 - offset, 50 - offset, 5, false);
+            _deck.DealCard(_deck.Card[i].Area, AREA_DECK, POS_DECK_LEFT - offset, POS_DECK_TOP - offset, 5, false);
         }
 
         _inGameMenu!.Visible = false;
 
         _textMessage!.Text = "Game Over";
         _textMessageShadow!.Text = _textMessage.Text;
-        _textMessageShadow.AddEffect(3, 0.05f);
-        _textMessageShadow.AddEffect(4, 0.03f);
-        _textMessage.AddEffect(3, 0.05f);
-        _textMessage.AddEffect(4, 0.03f);
+        _textMessageShadow.AddEffect(Engine.EFFECT_FADEINFADEOUT, 0.05f);
+        _textMessageShadow.AddEffect(Engine.EFFECT_GROW, 0.03f);
+        _textMessage.AddEffect(Engine.EFFECT_FADEINFADEOUT, 0.05f);
+        _textMessage.AddEffect(Engine.EFFECT_GROW, 0.03f);
         _textMessageShadow.PositionText(VirtualX(554), VirtualY(334));
         _textMessage.PositionText(VirtualX(550), VirtualY(330));
 
-        FadeTexts(2, 0.03f, 0);
+        FadeTexts(Engine.EFFECT_FADEOUT, 0.03f, 0);
 
         _gameState = GAME_STATE_ENDGAME;
     }
@@ -1352,14 +1348,14 @@ public class Game1 : Game
     private void DealCards()
     {
         _deck!.ShuffleDeck();
-        _deck.PositionDeck(1010, 50, 1, false);
+        _deck.PositionDeck(POS_DECK_LEFT, POS_DECK_TOP, AREA_DECK, false);
 
         Engine.Dealspeed = 0.03; // Fast
 
         // Seven rows of 1 to 7 cards, 28 in all. Each row starts 60 further left to stay centred
         // on x 450, and rows are 67 apart from y 50. Only the bottom row (i == 6) is dealt face
         // up.
-        int pos = POS_CARD_PLAYED_TOP;
+        int pos = 450;
         for (int i = 0; i < 7; i++)
         {
             for (int j = 0; j < i + 1; j++)
@@ -1377,7 +1373,7 @@ public class Game1 : Game
 
         _card1 = null;
         _card2 = null;
-        _stock = _deck.DealCard(AREA_DECK, AREA_STOCK, 880, 50, 5, true);
+        _stock = _deck.DealCard(AREA_DECK, AREA_STOCK, POS_STOCK_LEFT, POS_STOCK_TOP, 5, true);
 
         // Every hand starts with a fresh undo snapshot.
         ClearUndo();
@@ -1386,17 +1382,17 @@ public class Game1 : Game
     private void AddBonusCredits(string message, int credits)
     {
         _creditsCount = _creditsCount + credits;
-        _textCredits!.AddEffect(5, 0.2f);
+        _textCredits!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.2f);
 
         _textMessage!.Text = message;
         _textMessageShadow!.Text = _textMessage.Text;
-        _textMessageShadow.AddEffect(3, 0.03f);
-        _textMessageShadow.AddEffect(4, 0.03f);
-        _textMessage.AddEffect(3, 0.03f);
-        _textMessage.AddEffect(4, 0.03f);
+        _textMessageShadow.AddEffect(Engine.EFFECT_FADEINFADEOUT, 0.03f);
+        _textMessageShadow.AddEffect(Engine.EFFECT_GROW, 0.03f);
+        _textMessage.AddEffect(Engine.EFFECT_FADEINFADEOUT, 0.03f);
+        _textMessage.AddEffect(Engine.EFFECT_GROW, 0.03f);
         // The message appears at the centre of the viewport and rises to near the top; the shadow
         // sits 4 pixels right of and below it.
-        _textMessageShadow.PositionText((_graphics!.GraphicsDevice.Viewport.Width / 2) + 4, (_graphics.GraphicsDevice.Viewport.Height / 2) + 4);
+        _textMessageShadow.PositionText((_graphics.GraphicsDevice.Viewport.Width / 2) + 4, (_graphics.GraphicsDevice.Viewport.Height / 2) + 4);
         _textMessage.PositionText(_graphics.GraphicsDevice.Viewport.Width / 2, _graphics.GraphicsDevice.Viewport.Height / 2);
         _textMessageShadow.MoveText((_graphics.GraphicsDevice.Viewport.Width / 2) + 4, 34, 0.5f);
         _textMessage.MoveText(_graphics.GraphicsDevice.Viewport.Width / 2, 30, 0.5f);
@@ -1432,7 +1428,7 @@ public class Game1 : Game
         if (_scoreCount != _scoreCountUndo)
         {
             _scoreCount = _scoreCountUndo;
-            _textScore!.AddEffect(5, 0.1f);
+            _textScore!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.1f);
         }
         _wasteCount = _wasteCountUndo;
         _deckCount = _deckCountUndo;
@@ -1441,10 +1437,10 @@ public class Game1 : Game
         if (_creditsCount != _creditsCountUndo)
         {
             _creditsCount = _creditsCountUndo;
-            _textCredits!.AddEffect(5, 0.2f);
+            _textCredits!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.2f);
         }
 
-        _deck.PlaySound(1);
+        _deck.PlaySound(Engine.SFX_DEALCARD);
     }
 
     private void ShowHighScores()
@@ -1455,33 +1451,33 @@ public class Game1 : Game
 
         _highScoreNumberCaption!.PositionText(HighScoreX(40), HighScoreY(-200));
         _highScoreNumberCaption.MoveText(HighScoreX(40), HighScoreY(200), 4);
-        _highScoreNumberCaption.AddEffect(1, 0.05f);
+        _highScoreNumberCaption.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
         _highScoreNumberCaption.Visible = true;
 
         _highScoreNameCaption!.PositionText(HighScoreX(100), HighScoreY(-200));
         _highScoreNameCaption.MoveText(HighScoreX(100), HighScoreY(200), 4);
-        _highScoreNameCaption.AddEffect(1, 0.05f);
+        _highScoreNameCaption.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
         _highScoreNameCaption.Visible = true;
 
         _highScoreDateCaption!.PositionText(HighScoreX(500), HighScoreY(-200));
         _highScoreDateCaption.MoveText(HighScoreX(500), HighScoreY(200), 4);
-        _highScoreDateCaption.AddEffect(1, 0.05f);
+        _highScoreDateCaption.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
         _highScoreDateCaption.Visible = true;
 
         _highScoreCaption!.PositionText(HighScoreX(1000), HighScoreY(-200));
         _highScoreCaption.MoveText(HighScoreX(1000), HighScoreY(200), 4);
-        _highScoreCaption.AddEffect(1, 0.05f);
+        _highScoreCaption.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
         _highScoreCaption.Visible = true;
 
         if (_newHighScorePosition >= 0)
         {
             _newHighScoreMessage!.PositionText(HighScoreX(550), HighScoreY(70));
-            _newHighScoreMessage.AddEffect(1, 0.02f);
-            _newHighScoreMessage.AddEffect(5, 0.05f);
+            _newHighScoreMessage.AddEffect(Engine.EFFECT_FADEIN, 0.02f);
+            _newHighScoreMessage.AddEffect(Engine.EFFECT_GROWSHRINK, 0.05f);
             _newHighScoreMessage.Visible = true;
 
             _highScoreInstructions!.PositionText(HighScoreX(550), HighScoreY(630));
-            _highScoreInstructions.AddEffect(1, 0.02f);
+            _highScoreInstructions.AddEffect(Engine.EFFECT_FADEIN, 0.02f);
             _highScoreInstructions.Visible = true;
         }
         else
@@ -1510,19 +1506,19 @@ public class Game1 : Game
             }
 
             _highScoreNumber[i]!.MoveText(HighScoreX(50), HighScoreY(250 + (35 * i)), 4);
-            _highScoreNumber[i]!.AddEffect(1, 0.05f);
+            _highScoreNumber[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
             _highScoreNumber[i]!.Visible = true;
 
             _highScoreName[i]!.MoveText(HighScoreX(100), HighScoreY(250 + (35 * i)), 4);
-            _highScoreName[i]!.AddEffect(1, 0.05f);
+            _highScoreName[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
             _highScoreName[i]!.Visible = true;
 
             _highScoreDate[i]!.MoveText(HighScoreX(500), HighScoreY(250 + (35 * i)), 4);
-            _highScoreDate[i]!.AddEffect(1, 0.05f);
+            _highScoreDate[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
             _highScoreDate[i]!.Visible = true;
 
             _highScore[i]!.MoveText(HighScoreX(1000), HighScoreY(250 + (35 * i)), 4);
-            _highScore[i]!.AddEffect(1, 0.05f);
+            _highScore[i]!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
             _highScore[i]!.Visible = true;
         }
     }
@@ -1533,16 +1529,16 @@ public class Game1 : Game
         int HighScoreY(int y) => (int)MathF.Round(y / Engine.ScreenScaleY);
 
         _highScoreNumberCaption!.MoveText(HighScoreX(50), HighScoreY(-400), 4);
-        _highScoreNumberCaption.AddEffect(2, 0.05f);
+        _highScoreNumberCaption.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
         _highScoreNameCaption!.MoveText(HighScoreX(100), HighScoreY(-400), 4);
-        _highScoreNameCaption.AddEffect(2, 0.05f);
+        _highScoreNameCaption.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
         _highScoreDateCaption!.MoveText(HighScoreX(600), HighScoreY(-400), 4);
-        _highScoreDateCaption.AddEffect(2, 0.05f);
+        _highScoreDateCaption.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
         _highScoreCaption!.MoveText(HighScoreX(1000), HighScoreY(-400), 4);
-        _highScoreCaption.AddEffect(2, 0.05f);
+        _highScoreCaption.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
         // The new-score message and prompt are cut at once rather than animated away.
         if (_highScoreInstructions!.Visible)
@@ -1571,10 +1567,10 @@ public class Game1 : Game
                 _highScore[i]!.MoveText(HighScoreX(1200), HighScoreY(-400 + (40 * i)), 4);
             }
 
-            _highScoreNumber[i]!.AddEffect(2, 0.05f);
-            _highScoreName[i]!.AddEffect(2, 0.05f);
-            _highScoreDate[i]!.AddEffect(2, 0.05f);
-            _highScore[i]!.AddEffect(2, 0.05f);
+            _highScoreNumber[i]!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+            _highScoreName[i]!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+            _highScoreDate[i]!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+            _highScore[i]!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
         }
     }
 
@@ -1591,7 +1587,7 @@ public class Game1 : Game
             case MAIN_MENU_OPTIONS:
                 for (int i = 51; i >= 0; i--)
                 {
-                    _deck!.Card[i].AddEffect(2, 0.05f);
+                    _deck!.Card[i].AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
                 }
                 HideHighScores();
                 for (int i = 0; i < 7; i++)
@@ -1603,16 +1599,16 @@ public class Game1 : Game
                     _textTitle[i]!.MoveText(VirtualX(350 + (50 * (i - 7))), VirtualY(-200), 3);
                 }
                 _copyrightMessage!.MoveText(VirtualX(550), VirtualY(680), 3);
-                _copyrightMessage.AddEffect(2, 0.05f);
+                _copyrightMessage.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
                 _mainMenu!.Visible = false;
-                _optionsTitle!.AddEffect(1, 0.05f);
+                _optionsTitle!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
                 _optionsTitle.Visible = true;
-                _optionsMessage!.AddEffect(1, 0.05f);
+                _optionsMessage!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
                 _optionsMessage.Visible = true;
 
                 _optionsDeck!.Active = true;
 
-                _optionsDeck.PositionDeck(1200, -100, 1, false);
+                _optionsDeck.PositionDeck(1200, -100, AREA_DECK, false);
 
                 Engine.Dealspeed = 0.03;
 
@@ -1626,11 +1622,11 @@ public class Game1 : Game
                     {
                         if (idx == _cardBack)
                         {
-                            _optionsDeck.DealCard(idx, 2, 1, 800, 388, 5, false);
+                            _optionsDeck.DealCard(idx, AREA_PYRAMID, AREA_DECK, POS_CARD_BACK_SELECTED_LEFT, POS_CARD_BACK_SELECTED_TOP, 5, false);
                         }
                         else
                         {
-                            _optionsDeck.DealCard(idx, 1, 2, pos + (120 * j), 120 + (67 * i), 5, false);
+                            _optionsDeck.DealCard(idx, AREA_DECK, AREA_PYRAMID, pos + (120 * j), 120 + (67 * i), 5, false);
                         }
                         _optionsDeck.Card[idx].Alpha = 1.0f;
                         idx++;
@@ -1641,18 +1637,18 @@ public class Game1 : Game
                 _yesNoDeck!.Active = true;
 
                 // The yes/no cards are dealt with their face matching the current setting.
-                _yesNoDeck.PositionDeck(-100, 760, 1, false);
-                _yesNoDeck.DealCard(0, 1, 2, 800, 120, 5, _soundEnabled);
-                _yesNoDeck.DealCard(1, 1, 2, 930, 120, 5, _fullScreenEnabled);
+                _yesNoDeck.PositionDeck(-100, 760, AREA_DECK, false);
+                _yesNoDeck.DealCard(0, AREA_DECK, AREA_PYRAMID, POS_CARD_SOUND_LEFT, POS_CARD_SOUND_TOP, 5, _soundEnabled);
+                _yesNoDeck.DealCard(1, AREA_DECK, AREA_PYRAMID, POS_CARD_FULLSCREEN_LEFT, POS_CARD_FULLSCREEN_TOP, 5, _fullScreenEnabled);
                 _yesNoDeck.Card[0].Alpha = 1.0f;
                 _yesNoDeck.Card[1].Alpha = 1.0f;
 
-                _cardholderOptionsBack!.AddEffect(1, 0.05f);
-                _cardholderOptionsSound!.AddEffect(1, 0.05f);
-                _cardholderOptionsFullScreen!.AddEffect(1, 0.05f);
-                _textOptionsBack!.AddEffect(1, 0.05f);
-                _textSoundOnOff!.AddEffect(1, 0.05f);
-                _textFullScreenOnOff!.AddEffect(1, 0.05f);
+                _cardholderOptionsBack!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+                _cardholderOptionsSound!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+                _cardholderOptionsFullScreen!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+                _textOptionsBack!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+                _textSoundOnOff!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
+                _textFullScreenOnOff!.AddEffect(Engine.EFFECT_FADEIN, 0.05f);
 
                 _optionsMenu!.Visible = true;
 
@@ -1680,8 +1676,8 @@ public class Game1 : Game
                 if (_creditsCount > 0)
                 {
                     _creditsCount--;
-                    _textCredits!.AddEffect(5, 0.2f);
-                    _deck!.PlaySound(1);
+                    _textCredits!.AddEffect(Engine.EFFECT_GROWSHRINK, 0.2f);
+                    _deck!.PlaySound(Engine.SFX_DEALCARD);
                     NewHand(false);
                 }
                 else
@@ -1713,15 +1709,15 @@ public class Game1 : Game
                             {
                                 if ((_deck.Card[i].Value + _card1.Value) == 13)
                                 {
-                                    _deck.Card[i].AddEffect(5, 0.02f);
-                                    _card1.AddEffect(5, 0.02f);
+                                    _deck.Card[i].AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
+                                    _card1.AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
                                 }
                             }
                             else
                             {
                                 if (_deck.Card[i].Value == 13)
                                 {
-                                    _deck.Card[i].AddEffect(5, 0.02f);
+                                    _deck.Card[i].AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
                                 }
                                 else
                                 {
@@ -1733,8 +1729,8 @@ public class Game1 : Game
                                             {
                                                 if ((_deck.Card[j].Area != AREA_WASTE) || (_deck.Card[j] == _deck.CardAtTop(AREA_WASTE)))
                                                 {
-                                                    _deck.Card[i].AddEffect(5, 0.02f);
-                                                    _deck.Card[j].AddEffect(5, 0.02f);
+                                                    _deck.Card[i].AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
+                                                    _deck.Card[j].AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
                                                 }
                                             }
                                         }
@@ -1744,7 +1740,7 @@ public class Game1 : Game
 
                             if ((_deck.CardsInArea(AREA_DECK) > 0) && (_card1 is null))
                             {
-                                _deck.CardAtTop(AREA_DECK).AddEffect(5, 0.02f);
+                                _deck.CardAtTop(AREA_DECK).AddEffect(Engine.EFFECT_GROWSHRINK, 0.02f);
                             }
                         }
                     }
@@ -1774,24 +1770,24 @@ public class Game1 : Game
 
                 for (int i = 14; i >= 0; i--)
                 {
-                    _optionsDeck!.Card[i].AddEffect(2, 0.05f);
+                    _optionsDeck!.Card[i].AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
                 }
-                _yesNoDeck!.Card[0].AddEffect(2, 0.05f);
-                _yesNoDeck.Card[1].AddEffect(2, 0.05f);
+                _yesNoDeck!.Card[0].AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _yesNoDeck.Card[1].AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
-                _cardholderOptionsBack!.AddEffect(2, 0.05f);
-                _cardholderOptionsSound!.AddEffect(2, 0.05f);
-                _cardholderOptionsFullScreen!.AddEffect(2, 0.05f);
-                _textOptionsBack!.AddEffect(2, 0.05f);
-                _textSoundOnOff!.AddEffect(2, 0.05f);
-                _textFullScreenOnOff!.AddEffect(2, 0.05f);
+                _cardholderOptionsBack!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _cardholderOptionsSound!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _cardholderOptionsFullScreen!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _textOptionsBack!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _textSoundOnOff!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _textFullScreenOnOff!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
                 _optionsMenu!.Visible = false;
-                _optionsTitle!.AddEffect(2, 0.05f);
-                _optionsMessage!.AddEffect(2, 0.05f);
+                _optionsTitle!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
+                _optionsMessage!.AddEffect(Engine.EFFECT_FADEOUT, 0.05f);
 
                 for (int i = 0; i < 52; i++)
                 {
-                    _deck!.Card[i].AddEffect(1, 0.05f);
+                    _deck!.Card[i].AddEffect(Engine.EFFECT_FADEIN, 0.05f);
                 }
 
                 // Restarting the timer replays the title sequence from its first step, which deals
@@ -1819,7 +1815,7 @@ public class Game1 : Game
             return;
         }
 
-        _cardBack = lines.Length > 0 ? Convert.ToInt32(lines[0], System.Globalization.CultureInfo.InvariantCulture) : 0;
+        _cardBack = Convert.ToInt32(lines[0], System.Globalization.CultureInfo.InvariantCulture);
         // A missing option line leaves that option on. A line that is present goes through
         // Convert.ToBoolean, which throws on text it cannot parse; LoadData catches this, and
         // fields assigned before the failure keep their new values.
@@ -2051,7 +2047,6 @@ public class Game1 : Game
         // Back on the window, everything outside _renderDestination stays black, which gives the
         // letterbox bars.
         GraphicsDevice.SetRenderTarget(null);
-        GraphicsDevice.Clear(Color.Black);
         GraphicsDevice.Clear(Color.Black);
 
         _spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone, null, null);
